@@ -157,7 +157,7 @@ namespace SoulFormula.Core
             }
 
             // Runs only when both genders are known and they differ.
-            if (x.Gender != Gender.Unknown && y.Gender != Gender.Unknown && x.Gender != y.Gender)
+            if (x.Gender != Gender.Unspecified && y.Gender != Gender.Unspecified && x.Gender != y.Gender)
             {
                 var m = x.Gender == Gender.Female ? x : y;
                 var f = m == x ? y : x;

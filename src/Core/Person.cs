@@ -9,4 +9,14 @@ namespace SoulFormula.Core
         public Formula Formula;
         public Gender Gender;
         }
+
+    public enum Gender
+        {
+        Unspecified, Male, Female
+        }
+
+    public enum PersonType
+        {
+        Unspecified, Solar, Lunar
+        }
     }
