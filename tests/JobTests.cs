@@ -80,7 +80,7 @@ namespace SoulFormula.Tests
             // The search section needs both genders known.
             string unknown = Interpretation.ToPlainText(Compatibility.Pair(Who("Anna", Anna, Gender.Female), Who("Boris", Boris, Gender.Unspecified), false));
             Assert.DoesNotContain("What they look for", unknown);
-            Assert.DoesNotContain("common language", Interpretation.ToPlainText(Compatibility.Pair(Who("A", Anna, 0), Who("C", Formula.Compute(new DateTime(2000, 1, 1)), 0), false)));
+            Assert.DoesNotContain("common language", Interpretation.ToPlainText(Compatibility.Pair(Who("A", Anna, Gender.Unspecified), Who("C", Formula.Compute(new DateTime(2000, 1, 1)), Gender.Unspecified), false)));
         }
 
         [Fact]
