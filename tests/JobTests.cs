@@ -62,6 +62,8 @@ namespace SoulFormula.Tests
             Assert.Contains("Solar type", text);
             Assert.DoesNotContain("If the person is lunar", text);
             Assert.Contains("Saturn is structure and time", text);
+            // Dwads count from the planet's own sign: the Sun at 26° Taurus is in the dwad of Pisces.
+            Assert.Contains("Dwad of Pisces", blocks[blocks.FindIndex(b => b.Text.StartsWith("☉ Sun — 26°")) + 1].Text);
             // Every section holds at least one paragraph.
             var sections = blocks.Select((b, i) => new { b, i }).Where(x => x.b.Level == 1).Select(x => x.i).Concat(new[] { blocks.Count }).ToList();
             for (int k = 0; k + 1 < sections.Count; k++)

@@ -109,6 +109,7 @@ namespace SoulFormula.Tests
             Assert.Equal(9028, MoscowTime.OffsetAtUtc(new DateTime(1900, 1, 1)).TotalSeconds);
             // An autumn hour that occurs twice takes the later offset.
             Assert.Equal(new DateTime(2010, 10, 30, 23, 30, 0), MoscowTime.ToUtc(new DateTime(2010, 10, 31, 2, 30, 0)));
+            Assert.Equal(new DateTime(1991, 9, 29, 0, 30, 0), MoscowTime.ToUtc(new DateTime(1991, 9, 29, 2, 30, 0)));
         }
     }
 }

@@ -228,9 +228,10 @@ namespace SoulFormula.Core
                 // of 30 or more, which would otherwise give index 3 and fall outside DecanRuler.
                 int decan = Math.Min(2, deg / 10);
                 var ruler = DecanRuler[st.Sign, decan];
-                // Each sign is split into 12 dwads of 2.5°. For example, 17.4° gives dwad 6, which
-                // names Libra. The Min keeps 30° inside index 11.
-                int dwad = Math.Min(11, (int)Math.Floor(st.DegreeInSign / 2.5));
+                // Each sign is split into 12 dwads of 2.5°, counted from the sign itself. For
+                // example, 17.4° gives the 7th dwad: Libra in Aries, Scorpio in Taurus. The Min
+                // keeps 30° inside the 12th.
+                int dwad = (st.Sign + Math.Min(11, (int)Math.Floor(st.DegreeInSign / 2.5))) % 12;
 
                 string head = Glyph(b) + " " + Name(b) + (st.Retrograde ? " R" : "") + " — "
                     + deg + "°" + min.ToString("00", Inv) + "′ " + Names.Sign[st.Sign];

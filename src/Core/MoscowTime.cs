@@ -61,7 +61,7 @@ namespace SoulFormula.Core
                 if (y <= 1983)
                     l.Add (new Change (Wall (y, 10, 1, 0, 14400), 10800));
                 }
-            // An entry whose offset is unchanged has no effect on results.
+            // 1984: back to +3 on the last Sunday of September, at 02:00 standard time.
             l.Add (new Change (Wall (1984, 9, 30, 2, 10800), 10800));
             // 1985-2010: last Sunday of March 02:00 +4, back to +3 on the last Sunday of
             // September (until 1995) or October; 1991: +3 in spring, +2 in autumn;
@@ -107,9 +107,10 @@ namespace SoulFormula.Core
         public static DateTime ToUtc (DateTime local)
             {
             DateTime l = DateTime.SpecifyKind (local, DateTimeKind.Utc);
-            // The UTC instant is unknown until the offset is, so the first guess assumes +3: a
-            // wall time of 12:00 is looked up at 09:00 UTC.
-            TimeSpan off = OffsetAtUtc (l - TimeSpan.FromHours (3));
+            // The UTC instant is unknown until the offset is, so the first guess assumes +2, the
+            // smallest offset, and is never earlier than the true instant: a wall time of 12:00 is
+            // looked up at 10:00 UTC.
+            TimeSpan off = OffsetAtUtc (l - TimeSpan.FromHours (2));
             DateTime utc = l - off;
             // Near an autumn change one wall hour occurs twice; take the later offset.
             TimeSpan again = OffsetAtUtc (utc);
