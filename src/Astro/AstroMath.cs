@@ -44,19 +44,19 @@ namespace SoulFormula.Astro {
             double z = jd + 0.5;
             double f = Math.Floor(z);
             double frac = z - f;
-            double alpha = f;
+            double A = f;
             // 2299161 is the Julian day of 15 October 1582, where the Gregorian calendar starts,
             // matching the forward conversion.
             if (f >= 2299161) {
-                double a = Math.Floor((f - 1867216.25) / 36524.25);
-                alpha = f + 1 + a - Math.Floor(a / 4);
+                double alpha = Math.Floor((f - 1867216.25) / 36524.25);
+                A = f + 1 + alpha - Math.Floor(alpha / 4);
             }
-            double E = alpha + 1524;
-            double C = Math.Floor((E - 122.1) / 365.25);
+            double B = A + 1524;
+            double C = Math.Floor((B - 122.1) / 365.25);
             double D = Math.Floor(365.25 * C);
-            double Gm = Math.Floor((E - D) / 30.6001);
-            int day = (int)(E - D - Math.Floor(30.6001 * Gm));
-            int month = (int)(Gm < 14 ? Gm - 1 : Gm - 13);
+            double E = Math.Floor((B - D) / 30.6001);
+            int day = (int)(B - D - Math.Floor(30.6001 * E));
+            int month = (int)(E < 14 ? E - 1 : E - 13);
             int year = (int)(month > 2 ? C - 4716 : C - 4715);
             // Years are clamped to the DateTime range 1 to 9999, so dates outside it come back as
             // a wrong but valid date.
@@ -123,9 +123,9 @@ namespace SoulFormula.Astro {
             // the Sun's and the Moon's anomaly, the Moon's argument of latitude and the node, in
             // degrees.
             double T = Centuries(jdTT);
-            double l0 = 297.85036 + 445267.111480 * T - 0.0019142 * T * T + T * T * T / 189474.0;
-            double l = 357.52772 + 35999.050340 * T - 0.0001603 * T * T - T * T * T / 300000.0;
-            double lp = 134.96298 + 477198.867398 * T + 0.0086972 * T * T + T * T * T / 56250.0;
+            double D = 297.85036 + 445267.111480 * T - 0.0019142 * T * T + T * T * T / 189474.0;
+            double M = 357.52772 + 35999.050340 * T - 0.0001603 * T * T - T * T * T / 300000.0;
+            double Mp = 134.96298 + 477198.867398 * T + 0.0086972 * T * T + T * T * T / 56250.0;
             double F = 93.27191 + 483202.017538 * T - 0.0036825 * T * T + T * T * T / 327270.0;
             double om = 125.04452 - 1934.136261 * T + 0.0020708 * T * T + T * T * T / 450000.0;
             double[,] k = new double[,] {           // arguments: D, M, M', F, Omega
@@ -156,7 +156,7 @@ namespace SoulFormula.Astro {
             // Each term adds a sine for longitude and a cosine for obliquity of the same combined
             // argument.
             for (int i = 0; i < k.GetLength(0); i++) {
-                double arg = k[i, 0] * l0 + k[i, 1] * l + k[i, 2] * lp + k[i, 3] * F + k[i, 4] * om;
+                double arg = k[i, 0] * D + k[i, 1] * M + k[i, 2] * Mp + k[i, 3] * F + k[i, 4] * om;
                 psi += (c[i, 0] + c[i, 1] * T) * Sin(arg);
                 eps += (c[i, 2] + c[i, 3] * T) * Cos(arg);
             }
