@@ -80,11 +80,11 @@ namespace SoulFormula.Core
             // has three or more.
             if (common.Count > 0 && (ca.Count == 1 && cb.Count >= 3 || cb.Count == 1 && ca.Count >= 3))
             {
-                var few = ca.Count > cb.Count ? x : y;
-                var many = few == x ? y : x;
+                var many = ca.Count > cb.Count ? x : y;
+                var few = many == x ? y : x;
                 w.Sub("Who needs more");
-                w.Text("Planets in the center: " + few.Name + " — " + Math.Max(ca.Count, cb.Count) +
-                       ", " + many.Name + " — 1.");
+                w.Text("Planets in the center: " + many.Name + " — " + Math.Max(ca.Count, cb.Count) +
+                       ", " + few.Name + " — 1.");
                 w.Text(T("press"));
             }
 
@@ -92,10 +92,10 @@ namespace SoulFormula.Core
             // above.
             if (a.Rings.Count == 1 && b.Rings.Count >= 2 || b.Rings.Count == 1 && a.Rings.Count >= 2)
             {
-                var el = a.Rings.Count == 1 ? x : y;
-                var many = el == x ? y : x;
+                var single = a.Rings.Count == 1 ? x : y;
+                var many = single == x ? y : x;
                 w.Sub("One center and several centers");
-                w.Text("Centers: " + el.Name + " — 1, " + many.Name + " — " +
+                w.Text("Centers: " + single.Name + " — 1, " + many.Name + " — " +
                        Math.Max(a.Rings.Count, b.Rings.Count) + ".");
                 w.Text(T("centers_diff"));
             }
@@ -254,7 +254,7 @@ namespace SoulFormula.Core
                 w.Text("The Martian type without strategic planets in the center — the best doers, but not captains: " +
                        string.Join(", ", doers.Select(c => c.Name)) + ".");
 
-            // Конфликты
+            // Conflicts
             var clash = new List<string>();
             // Each unordered pair is checked once: with n people, n(n-1)/2 checks, so 4 people
             // give 6.
