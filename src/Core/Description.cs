@@ -53,12 +53,12 @@ namespace SoulFormula.Core
                 }
             }
 
-            var all = new DescriptionGroup { Title = "Fictive points" };
+            var fictive = new DescriptionGroup { Title = "Fictive points" };
             // Fictive points that are not available are left out; the group is still added even
             // when it ends up empty.
             foreach (Body b in Formula.FictivePoints.Where(p => f[p].Available))
-                all.Lines.Add(FictiveLine(f, b, offset));
-            groups.Add(all);
+                fictive.Lines.Add(FictiveLine(f, b, offset));
+            groups.Add(fictive);
             return groups;
         }
 

@@ -70,15 +70,15 @@ namespace SoulFormula.Core
                 var fm = Formula.Compute(MoscowTime.ToUtc(date.AddHours(12)));
                 // The Moon's sign is taken at the start of the day and at its last second,
                 // 23:59:59 local.
-                int moonSign = Formula.SignOf(Ephemeris.Position(Body.Moon, AstroMath.JulianDay(MoscowTime.ToUtc(date))));
+                int moonAtStart = Formula.SignOf(Ephemeris.Position(Body.Moon, AstroMath.JulianDay(MoscowTime.ToUtc(date))));
                 // If the two signs differ, the Moon changed sign that day, so the noon Formula may
                 // not be the person's.
-                int moonAtNoon = Formula.SignOf(Ephemeris.Position(Body.Moon, AstroMath.JulianDay(MoscowTime.ToUtc(date.AddSeconds(86399)))));
+                int moonAtEnd = Formula.SignOf(Ephemeris.Position(Body.Moon, AstroMath.JulianDay(MoscowTime.ToUtc(date.AddSeconds(86399)))));
 
                 result.Add(new FamousPerson
                 {
                     Name = Json.Text(e, "name"), Date = date, Formula = fm,
-                    MoonUncertain = moonSign != moonAtNoon
+                    MoonUncertain = moonAtStart != moonAtEnd
                 });
             }
             return result;
