@@ -26,8 +26,7 @@ namespace SoulFormula.Core
                     {
                     // A wanted planet in the center earns 3, or 4 with Strength 4 or more; off
                     // center it costs 1.
-                    int add = 3 + (f[want].Strength >= 4 ? 1 : 0);
-                    s.Points += add;
+                    s.Points += 3 + (f[want].Strength >= 4 ? 1 : 0);
                     s.Plus.Add (Methods.Glyph (want) + " " + Methods.Name (want) + " in the center");
                     continue;
                     }
@@ -36,10 +35,10 @@ namespace SoulFormula.Core
                              " " + Names.OrbitOn (f[want].Orbit));
                 }
             // Orbit 4 is the orbit of Jupiter in Names.OrbitName.
-            foreach (B slow in Formula.Planets.Where (p => f[p].Retrograde && f[p].Orbit == 4))
+            foreach (B retro in Formula.Planets.Where (p => f[p].Retrograde && f[p].Orbit == 4))
                 {
                 s.Points -= 3;
-                s.Minus.Add (Methods.Glyph (slow) + " R on the orbit of Jupiter");
+                s.Minus.Add (Methods.Glyph (retro) + " R on the orbit of Jupiter");
                 }
             if (Methods.AlienationZone (f, B.Pluto))
                 {
@@ -63,11 +62,11 @@ namespace SoulFormula.Core
                 s.Minus.Add ("♇ Pluto R");
                 }
             // Sign 0 is Aries in Names.Sign.
-            var dignity = Formula.Planets.Where (p => f[p].Sign == 0 && !f[p].Retrograde).ToList ();
-            if (dignity.Count > 0)
+            var directInAries = Formula.Planets.Where (p => f[p].Sign == 0 && !f[p].Retrograde).ToList ();
+            if (directInAries.Count > 0)
                 {
                 s.Points += 1;
-                s.Plus.Add ("a direct planet in Aries: " + string.Join (" ", dignity.Select (Methods.Glyph)));
+                s.Plus.Add ("a direct planet in Aries: " + string.Join (" ", directInAries.Select (Methods.Glyph)));
                 }
             // Sign modulo 3 gives 0 for cardinal, 1 for fixed, 2 for mutable: Leo, sign 4, gives
             // 1, fixed. Mutable adds nothing.
