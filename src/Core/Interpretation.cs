@@ -160,8 +160,8 @@ namespace SoulFormula.Core
         static void SignsSection(Writer w, Formula f)
         {
             // the planets of the center and their signs
-            var signs = Formula.Planets.Where(p => f[p].Orbit == 0).ToList();
-            var distinct = signs.Select(p => f[p].Sign).Distinct().OrderBy(x => x).ToList();
+            var center = Formula.Planets.Where(p => f[p].Orbit == 0).ToList();
+            var distinct = center.Select(p => f[p].Sign).Distinct().OrderBy(x => x).ToList();
             w.Section("Signs of the center planets");
             w.Text("A planet works by the laws of the sign it stands in, the way a guest lives by the "
                  + "rules of the host's house. That is why the signs holding the center planets "
@@ -171,7 +171,7 @@ namespace SoulFormula.Core
             {
                 string key = SignKey[sg];
                 w.Sub(Names.SignGlyph[sg] + " " + Names.Sign[sg] + " — "
-                      + List(signs.Where(p => f[p].Sign == sg))
+                      + List(center.Where(p => f[p].Sign == sg))
                       + "; age of the sign: " + (sg * 7) + " to " + (sg * 7 + 7));
                 w.Text(Extra("signs", key, "text"));
                 w.Text(Extra("sign_extra", key));
@@ -370,8 +370,8 @@ namespace SoulFormula.Core
             w.Text(Extra("chakras", "general"));
             // If "items" is missing from the chakra node, the list is empty and only the headings
             // are written. A seventh item, when present, serves as a closing text.
-            var chakraTexts = Json.Node(Data, "extra", "chakras") is Dictionary<string, object> tch
-                ? (tch.TryGetValue("items", out var ti) ? (List<object>)ti : new List<object>()) : new List<object>();
+            var chakraTexts = Json.Node(Data, "extra", "chakras") is Dictionary<string, object> chakras
+                ? (chakras.TryGetValue("items", out var items) ? (List<object>)items : new List<object>()) : new List<object>();
             for (int i = 0; i < 6; i++)
             {
                 var list = Formula.Planets.Where(p => f[p].Sign == axes[i][0] || f[p].Sign == axes[i][1]).ToList();
@@ -388,9 +388,9 @@ namespace SoulFormula.Core
         {
             w.Section("Soul levels");
             w.Text(Extra("soul_levels", "general"));
-            if (Json.Node(Data, "extra", "soul_levels") is Dictionary<string, object> tsl
-                && tsl.TryGetValue("items", out var tsi))
-                foreach (object line in (List<object>)tsi)
+            if (Json.Node(Data, "extra", "soul_levels") is Dictionary<string, object> levels
+                && levels.TryGetValue("items", out var items))
+                foreach (object line in (List<object>)items)
                     w.Text(line as string);
         }
 
@@ -511,16 +511,15 @@ namespace SoulFormula.Core
             }
 
             // the receiver and the transmitter: who brings arrows into the center from outside
-            var centerPlanets = Formula.Planets.Where(p => f[p].Orbit == 0 && f.Satellites(p).Any()).ToList();
+            var receivers = Formula.Planets.Where(p => f[p].Orbit == 0 && f.Satellites(p).Any()).ToList();
             int inCenter = Formula.Planets.Count(p => f[p].Orbit == 0);
-            // This assumes that Formula.Planets holds exactly ten bodies.
-            int onOrbits = 10 - inCenter;
-            if (centerPlanets.Count > 0)
+            int onOrbits = Formula.Planets.Length - inCenter;
+            if (receivers.Count > 0)
             {
-                string type = centerPlanets.Count == 1 ? "one-program" : centerPlanets.Count == 2 ? "two-program" : centerPlanets.Count == 3 ? "three-program" : centerPlanets.Count + "-program";
+                string type = receivers.Count == 1 ? "one-program" : receivers.Count == 2 ? "two-program" : receivers.Count == 3 ? "three-program" : receivers.Count + "-program";
                 w.Sub("Receiver");
                 w.Text("The formula works like a radio receiver. The arrows from outside enter the center through "
-                     + (centerPlanets.Count == 1 ? "the planet " : "the planets ") + List(centerPlanets) + " — a " + type + " receiver. The other center planets do not receive; they unpack what has come in.");
+                     + (receivers.Count == 1 ? "the planet " : "the planets ") + List(receivers) + " — a " + type + " receiver. The other center planets do not receive; they unpack what has come in.");
             }
             if (inCenter == onOrbits)
                 w.Text("There are as many planets in the center as outside it (" + inCenter + " and " + onOrbits + ") — the receiver can also work as a transmitter.");
@@ -709,13 +708,13 @@ namespace SoulFormula.Core
             {
                 string head = Names.OrbitName(n) + " — " + Names.Ordinal(n) + " orbit";
                 // OrbitAges covers only orbits 1–4. Orbit 5 and beyond get no age phrase.
-                if (n <= 4) head += ", comes into play " + OrbitAges[n - 1];
+                if (n <= OrbitAges.Length) head += ", comes into play " + OrbitAges[n - 1];
                 w.Sub(head);
 
                 // Orbits 1–3 have texts of their own, and every orbit from 4 outward shares the
                 // "4+" text.
-                string onThis = n <= 3 ? n.ToString(Inv) : "4+";
-                w.Text(Method("orbits", onThis));
+                string orbitKey = n <= 3 ? n.ToString(Inv) : "4+";
+                w.Text(Method("orbits", orbitKey));
                 // The text for the transuranian orbits is written once, at the first orbit of 6 or
                 // beyond.
                 if (n >= 6 && !transuranianSpoken) { w.Text(Method("transuranian_orbits")); transuranianSpoken = true; }
