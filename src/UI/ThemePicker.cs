@@ -150,7 +150,7 @@ namespace SoulFormula.UI
             var view = new System.Windows.Data.ListCollectionView(items);
             view.GroupDescriptions.Add(new System.Windows.Data.PropertyGroupDescription("Group"));
 
-            var cbBox = new ComboBox
+            var box = new ComboBox
             {
                 ItemsSource = view,
                 DisplayMemberPath = "Name",
@@ -172,7 +172,7 @@ namespace SoulFormula.UI
             // A resource reference rather than a fixed brush, so headers recolour when the theme
             // changes.
             headerTemplate.SetResourceReference(System.Windows.Controls.TextBlock.ForegroundProperty, "Theme.Accent");
-            cbBox.GroupStyle.Add(new System.Windows.Controls.GroupStyle
+            box.GroupStyle.Add(new System.Windows.Controls.GroupStyle
             {
                 HeaderTemplate = new System.Windows.DataTemplate { VisualTree = headerTemplate }
             });
@@ -185,14 +185,14 @@ namespace SoulFormula.UI
                 var cur = ThemeManager.Current;
                 quiet = true;
                 // If the current theme is not in the list, the selection clears to null.
-                cbBox.SelectedItem = cur == null ? null : items.FirstOrDefault(i => i.Id == cur.Id);
+                box.SelectedItem = cur == null ? null : items.FirstOrDefault(i => i.Id == cur.Id);
                 quiet = false;
             };
             select();
 
-            cbBox.SelectionChanged += (s, e) =>
+            box.SelectionChanged += (s, e) =>
             {
-                var it = cbBox.SelectedItem as Item;
+                var it = box.SelectedItem as Item;
                 if (quiet || it == null)
                     return;
                 // Skips re-applying and re-saving when the choice already is the active theme.
@@ -205,7 +205,7 @@ namespace SoulFormula.UI
             // The subscription to the static event lives as long as ThemeManager and keeps this
             // box alive; each call to Create adds another.
             ThemeManager.ThemeChanged += (s, e) => select();
-            return cbBox;
+            return box;
         }
 
         public sealed class Item
