@@ -64,7 +64,7 @@ namespace SoulFormula.Astro {
             if (year > 9999) year = 9999;
             var d = new DateTime(year, month, day, 0, 0, 0, DateTimeKind.Utc);
             //  The fraction of the day is rounded to whole seconds.
-            long ticks = (long)Math.Round(frac * 864e9 / 1e7) * 10000000L;
+            long ticks = (long)Math.Round(frac * TimeSpan.TicksPerDay / TimeSpan.TicksPerSecond) * TimeSpan.TicksPerSecond;
             return d.AddTicks(ticks);
         }
 
